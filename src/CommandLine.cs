@@ -424,7 +424,7 @@ namespace Microsoft.Speech.Tools
                                 // Example: with selector -mode set to build and -x marked Invalid
                                 // for build, "-mode build -x 1" throws "Parameter -x is invalid
                                 // for -mode build".
-                                if (subCommandOptionalityAttribute.CheckOptionality(commandOptionValue) == Optionality.Invalid)
+                                if (subCommandOptionalityAttribute.CheckOptionality(commandOptionValue) == Optionality.Unused)
                                 {
                                     foundInvalidOption = true;
                                 }
@@ -695,13 +695,14 @@ namespace Microsoft.Speech.Tools
                 int indexOfSpace = 0;
                 int charactersToTrim = 1;
 
-                // Each pass picks one break point. A CRLF that occurs before wrapWidth wins, and
-                // both of its characters are dropped. Otherwise the last space at or before
-                // wrapWidth is used, and that space is dropped.
-                if ((remaining.IndexOf("\r\n") != -1) && (remaining.IndexOf("\r\n") < wrapWidth))
+                // Each pass picks one break point. A line break (Environment.NewLine, as written by
+                // AppendLine) that occurs before wrapWidth wins, and all of its characters are
+                // dropped. Otherwise the last space at or before wrapWidth is used, and that space
+                // is dropped.
+                if ((remaining.IndexOf(Environment.NewLine) != -1) && (remaining.IndexOf(Environment.NewLine) < wrapWidth))
                 {
-                    indexOfSpace = remaining.IndexOf("\r\n");
-                    charactersToTrim = 2;
+                    indexOfSpace = remaining.IndexOf(Environment.NewLine);
+                    charactersToTrim = Environment.NewLine.Length;
                 }
                 else
                 {
@@ -866,7 +867,7 @@ namespace Microsoft.Speech.Tools
                     // consulted with it.
                     Optionality optionality = subCommandOptionalityAttribute.CheckOptionality(commandOptionValue);
 
-                    if (optionality == Optionality.Invalid)
+                    if (optionality == Optionality.Unused)
                     {
                         return;
                     }
