@@ -94,6 +94,7 @@ namespace Microsoft.Speech.Tools.Tests
 
             Assert.IsType<Circle>(factory.CreateInstance(new VersionedCategoryToken("Circle", "1")));
             Assert.Null(factory.CreateInstance(new VersionedCategoryToken("NONE", null)));
+            Assert.Equal("\"square\" is not a valid value for attribute \"kind\"", Assert.Throws<Exception>(() => factory.GetType("square")).Message);
             Assert.Equal(new[] { "CIRCLE", "NONE" }, factory.SupportedTokens.Select(token => token.Name).OrderBy(name => name));
 
             var tokens = new List<VersionedCategoryToken>
@@ -118,7 +119,6 @@ namespace Microsoft.Speech.Tools.Tests
             var factory = new CategoryFactory<Shape>("kind");
             factory.Add("circle", typeof(Circle));
             Assert.IsType(error, Record.Exception(() => factory.Add(token, type)));
-            Assert.Equal("\"square\" is not a valid value for attribute \"kind\"", Assert.Throws<Exception>(() => factory.GetType("square")).Message);
         }
 
         private static IValidator Get(string member, Type type)
