@@ -421,9 +421,9 @@ namespace Microsoft.Speech.Tools
                             if (attributes.Length != 0)
                             {
                                 SubCommandOptionalityAttribute subCommandOptionalityAttribute = (SubCommandOptionalityAttribute)attributes[0];
-                                // Example: with selector -mode set to build and -x marked Invalid
-                                // for build, "-mode build -x 1" throws "Parameter -x is invalid
-                                // for -mode build".
+                                // Example: with selector -mode set to build and -x Unused for build
+                                // (named in neither RequiredBy nor OptionalBy), "-mode build -x 1"
+                                // throws "Parameter -x is invalid for -mode build".
                                 if (subCommandOptionalityAttribute.CheckOptionality(commandOptionValue) == Optionality.Unused)
                                 {
                                     foundInvalidOption = true;
@@ -841,7 +841,7 @@ namespace Microsoft.Speech.Tools
         }
 
         /// <summary>
-        /// Appends one option to a syntax line. An option whose optionality is Invalid for the
+        /// Appends one option to a syntax line. An option whose optionality is Unused for the
         /// command value is left out entirely, and optional ones are wrapped in brackets. Named
         /// options show "-name" plus a value placeholder unless they are boolean. The selector
         /// option shows the concrete command value, e.g. "-mode build" rather than a type.
