@@ -64,10 +64,14 @@ namespace Microsoft.Speech.Tools
             {
                 IList<VersionedCategoryToken> tokens = new List<VersionedCategoryToken>();
                 // Keys come back in the upper-cased form Add stored them in, so a token added as
-                // "wave" is listed as "WAVE". Each entry is built with a null second argument.
-                foreach (string token in this.typeMappings.Keys)
+                // "wave" is listed as "WAVE". Each entry is built with a null second argument. The
+                // keys are read under the lock, so a concurrent Add cannot change them meanwhile.
+                lock (this.syncObject)
                 {
-                    tokens.Add(new VersionedCategoryToken(token, null));
+                    foreach (string token in this.typeMappings.Keys)
+                    {
+                        tokens.Add(new VersionedCategoryToken(token, null));
+                    }
                 }
 
                 return tokens;

@@ -348,12 +348,13 @@ namespace Microsoft.Speech.Tools
             this.positionalOptions = this.GetOptions<UnnamedCommandLineOptionAttribute>();
 
             string firstArrayParameter = null;
-            // Tracks the first positional array option; meeting another positional array option
-            // afterwards throws, naming the later option and the first array. Example: positional
-            // arrays "inputs" then "extras" fail with option name = extras, array option = inputs.
+            // Tracks the first positional array option; meeting any positional option afterwards
+            // throws, naming the later option and the first array, since the array takes every
+            // remaining value. Example: positional arrays "inputs" then "extras" fail with option
+            // name = extras, array option = inputs.
             foreach (OptionInfo info in this.positionalOptions)
             {
-                if ((info.IsArray) && (firstArrayParameter != null))
+                if (firstArrayParameter != null)
                 {
                     throw new ToolsException(string.Format(CultureInfo.InvariantCulture, "There cannot be unnamed positional parameters after an unnamed array parameter. Option name = {0}, array option = {1}", info.Name, firstArrayParameter));
                 }

@@ -28,21 +28,23 @@ namespace Microsoft.Speech.Tools
         /// </returns>
         public static int CommonMain(string[] args, CommonMainDelegate callback)
         {
-            // NonPublic is included so that a protected or private parameterless constructor is
-            // also found.
-            ConstructorInfo ctorInfo = typeof(TCommandLine).GetConstructor(
-                BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public,
-                null,
-                CallingConventions.Any,
-                new Type[0],
-                null);
-            TCommandLine programArgs = (TCommandLine)ctorInfo.Invoke(null);
-            // The TCommandLine instance is the configured object: the parser sets values on its
-            // attributed members, and that same instance is what reaches the callback.
-            CommandLine parser = new CommandLineParser(programArgs);
+            TCommandLine programArgs;
 
             try
             {
+                // NonPublic is included so that a protected or private parameterless constructor is
+                // also found.
+                ConstructorInfo ctorInfo = typeof(TCommandLine).GetConstructor(
+                    BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public,
+                    null,
+                    CallingConventions.Any,
+                    new Type[0],
+                    null);
+                programArgs = (TCommandLine)ctorInfo.Invoke(null);
+                // The TCommandLine instance is the configured object: the parser sets values on its
+                // attributed members, and that same instance is what reaches the callback.
+                CommandLine parser = new CommandLineParser(programArgs);
+
                 parser.Parse(args);
 
                 // If they asked for help, display it and exit.

@@ -220,8 +220,9 @@ namespace Microsoft.Speech.Tools
         internal static string DateTimeToString(DateTime dateTime)
         {
             // Converts to UTC before formatting, so the saved text does not depend on the
-            // machine's time zone; ToString() without arguments uses the current culture's format.
-            return TimeZoneInfo.ConvertTimeToUtc(dateTime).ToString();
+            // machine's time zone; the invariant round-trip format ends in "Z", so Parse reads it
+            // back as the same instant on any culture and a later save does not shift it again.
+            return TimeZoneInfo.ConvertTimeToUtc(dateTime).ToString("o", CultureInfo.InvariantCulture);
         }
 
         /// <summary>

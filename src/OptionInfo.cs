@@ -226,22 +226,26 @@ namespace Microsoft.Speech.Tools
         }
 
         /// <summary>
-        /// An array option gets a fresh empty list. The flag is cleared last, because every
-        /// SetValue call sets it to true.
+        /// An array option gets a fresh empty list. Otherwise the member's declared type decides:
+        /// a class or interface member, dictionaries included, gets null, and a value-type member
+        /// a new instance of that type, which is null for a nullable member. The flag is cleared
+        /// last, because every SetValue call sets it to true.
         /// </summary>
         internal void Reset()
         {
+            Type memberType = this.memberInfo is FieldInfo ? (this.memberInfo as FieldInfo).FieldType : (this.memberInfo as PropertyInfo).PropertyType;
+
             if (this.IsArray)
             {
                 this.SetValue(this.MakeEmptyArray());
             }
-            else if (Type.GetType().IsClass || Type.GetType().IsInterface)
+            else if (memberType.IsClass || memberType.IsInterface)
             {
                 this.SetValue(null);
             }
             else
             {
-                var newValue = Activator.CreateInstance(this.Type);
+                var newValue = Activator.CreateInstance(memberType);
 
                 this.SetValue(newValue);
             }

@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using System.Xml.Linq;
@@ -73,6 +74,25 @@ namespace Microsoft.Speech.Tools.Tests
         [Option]
         [Int32Validator(MinValue = 1, MaxValue = 10)]
         public int Level;
+
+        [Option]
+        public DateTime Stamp;
+    }
+
+    public struct Margin
+    {
+        public int Width;
+
+        public Margin()
+        {
+            this.Width = 4;
+        }
+    }
+
+    public class Spaced : ConfigurationFile
+    {
+        [Option]
+        public Margin Spacing;
     }
 
     public class TextOnly : ConfigurationFile
@@ -158,6 +178,11 @@ namespace Microsoft.Speech.Tools.Tests
             Assert.Equal("c", settings.Child.Label);
             Assert.Equal(new Point(14, 90), settings.Origin);
 
+            // An option missing from the file is reset to a new instance of its value type.
+            var spaced = new Spaced();
+            spaced.Open(this.Write("spaced.xml", "<Spaced/>"));
+            Assert.Equal(4, spaced.Spacing.Width);
+
             var error = Assert.Throws<ToolsException>(() => new Settings().Open(this.Write("bad.xml", "<Settings>\n  <Count>2</Count>\n  <Bogus/>\n</Settings>")));
             Assert.Equal("Element <Bogus> does not match any options in type Settings.", error.Message);
             Assert.Equal("bad.xml", error.SourceUri);
@@ -241,11 +266,21 @@ namespace Microsoft.Speech.Tools.Tests
                 Raw = XElement.Parse("<Raw><any depth='1'/></Raw>"),
                 Part = new CustomPart { Value = "custom" },
                 Level = 5,
+                Stamp = new DateTime(2026, 12, 25, 14, 30, 0, DateTimeKind.Utc),
             };
             Assert.Equal("File name unknown. Open() or SaveAs() must be called before Save()", Assert.Throws<ToolsException>(() => settings.Save()).Message);
 
             string path = Path.Combine(this.folder, "saved.xml");
-            settings.SaveAs(path);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                settings.SaveAs(path);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             Assert.StartsWith("<Configuration xml:space=\"preserve\" Name=\"n\">", XDocument.Load(path).Root.ToString());
 
             var loaded = new Settings();
@@ -260,12 +295,14 @@ namespace Microsoft.Speech.Tools.Tests
             Assert.Equal("<Raw><any depth=\"1\" /></Raw>", loaded.Raw.ToString(SaveOptions.DisableFormatting));
             Assert.Equal("custom", loaded.Part.Value);
             Assert.Equal(5, loaded.Level);
+            Assert.Equal(settings.Stamp, loaded.Stamp.ToUniversalTime());
 
             loaded.Count = 8;
             loaded.Save();
             var again = new Settings();
             again.Open(path);
             Assert.Equal(8, again.Count);
+            Assert.Equal(settings.Stamp, again.Stamp.ToUniversalTime());
 
             settings.Raw = XElement.Parse("<Other/>");
             Assert.Contains("element name 'Other' is different from option name 'Raw'", Assert.Throws<ToolsException>(() => settings.SaveAs(path)).Message);
