@@ -191,36 +191,34 @@ namespace Microsoft.Speech.Tools
                 throw new NotSupportedException("Cannot have an option info for members other than Fields and Properties");
             }
 
-            Type memberType2 = memberType;
-
-            this.type = memberType2;
+            this.type = memberType;
 
             // Only these exact generic definitions are unwrapped. A member declared as List<int>
             // has the definition List<>, not IList<>, so it keeps its declared type and both flags
             // stay false.
-            if (memberType2.IsGenericType)
+            if (memberType.IsGenericType)
             {
-                Type genericMember = memberType2.GetGenericTypeDefinition();
+                Type genericMember = memberType.GetGenericTypeDefinition();
 
                 if (genericMember == typeof(IList<>))
                 {
                     this.isArray = true;
 
-                    this.type = memberType2.GetGenericArguments()[0];
+                    this.type = memberType.GetGenericArguments()[0];
                 }
                 else if (genericMember == typeof(IDictionary<,>))
                 {
                     this.isDictionary = true;
 
-                    this.type = memberType2.GetGenericArguments()[1];
+                    this.type = memberType.GetGenericArguments()[1];
 
-                    this.keyType = memberType2.GetGenericArguments()[0];
+                    this.keyType = memberType.GetGenericArguments()[0];
                 }
                 else if (genericMember == typeof(Nullable<>))
                 {
                     // A nullable member is unwrapped to its underlying type but is not treated as
                     // a collection.
-                    this.type = memberType2.GetGenericArguments()[0];
+                    this.type = memberType.GetGenericArguments()[0];
                 }
             }
         }
@@ -245,9 +243,7 @@ namespace Microsoft.Speech.Tools
             }
             else
             {
-                var newValue = Activator.CreateInstance(memberType);
-
-                this.SetValue(newValue);
+                this.SetValue(Activator.CreateInstance(memberType));
             }
 
             this.wasSet = false;
@@ -341,9 +337,7 @@ namespace Microsoft.Speech.Tools
         {
             var listType = typeof(List<>).MakeGenericType(this.type);
 
-            var newValue = Activator.CreateInstance(listType);
-
-            return (IList)newValue;
+            return (IList)Activator.CreateInstance(listType);
         }
 
         /// <summary>
@@ -351,11 +345,9 @@ namespace Microsoft.Speech.Tools
         /// </summary>
         private IDictionary MakeEmptyDictionary()
         {
-            var listType = typeof(Dictionary<,>).MakeGenericType(this.keyType, this.type);
+            var dictionaryType = typeof(Dictionary<,>).MakeGenericType(this.keyType, this.type);
 
-            var newValue = Activator.CreateInstance(listType);
-
-            return (IDictionary)newValue;
+            return (IDictionary)Activator.CreateInstance(dictionaryType);
         }
     }
 }
