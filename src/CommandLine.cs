@@ -57,7 +57,7 @@ namespace Microsoft.Speech.Tools
         /// below for a technical explanation why this happened.
         /// http://support.microsoft.com/?scid=kb%3Ben-us%3B818401&x=19&y=21
         /// </remarks>
-        private const string SwitchCharacters = "/-\u2013\u2014\u2015";
+        private const string SwitchCharacters = "/-" + EnDash + EmDash + HorizontalBar;
 
         /// <summary>
         /// Set to true if help was specified either on the command line or in the response file
@@ -258,12 +258,12 @@ namespace Microsoft.Speech.Tools
                 {
                     // For a one-character argument the second character is taken as a space, so a
                     // bare "-" or "/" counts as a switch with an empty name.
-                    char switchCharCandidates = arg[0];
+                    char switchCharCandidate = arg[0];
                     char secondCharCandidate = arg.Length > 1 ? arg[1] : ' ';
 
                     // The second check is necessary because it is sometimes necessary to
                     // specify a negative number as a parameter without an option switch.
-                    if (((SwitchCharacters.IndexOf(switchCharCandidates) >= 0) && !IsNegativeNumber(arg)))
+                    if (((SwitchCharacters.IndexOf(switchCharCandidate) >= 0) && !IsNegativeNumber(arg)))
                     {
                         // A doubled switch character does not produce a switch. The first
                         // character is dropped and the rest is handled as a value, so "--x"
