@@ -209,8 +209,7 @@ namespace Microsoft.Speech.Tools
         internal static Uri MakeBaseUri(string filename)
         {
             string path = Path.GetDirectoryName(Path.GetFullPath(filename)) + @"\";
-            Uri dirUri = new Uri(path);
-            return dirUri;
+            return new Uri(path);
         }
 
         /// <summary>
@@ -875,8 +874,7 @@ namespace Microsoft.Speech.Tools
 
             try
             {
-                object pluginObject = Activator.CreateInstance(type);
-                return pluginObject;
+                return Activator.CreateInstance(type);
             }
             catch (Exception exception)
             {
