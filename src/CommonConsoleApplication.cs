@@ -48,7 +48,7 @@ namespace Microsoft.Speech.Tools
                 parser.Parse(args);
 
                 // If they asked for help, display it and exit.
-                if (parser.Help == true)
+                if (parser.Help)
                 {
                     Console.WriteLine(parser.GetVerboseHelp());
                     return 0;
